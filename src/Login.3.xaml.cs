@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 namespace MellaRa
 {
 	[XamlFilePathAttribute("Views\\Login.xaml")]
-	[XamlCompilationAttribute(XamlCompilationOptions.Compile)]
 	public partial class Login : global::Xamarin.Forms.ContentPage
 	{
 		private void __InitComponentRuntime()

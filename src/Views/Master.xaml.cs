@@ -1,4 +1,3 @@
-using MellaRa.Forms;
 using MellaRa.Helpers;
 using Newtonsoft.Json;
 using System;

@@ -11,9 +11,7 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
 using System.Text;
-using Plugin.Settings;
-using Plugin.Settings.Abstractions;
-using static MellaRa.Helpers.Parameters;
+using static MellaRa.App.Parameters;
 
 namespace MellaRa.Views {
     [XamlCompilation(XamlCompilationOptions.Compile)]
@@ -26,6 +24,7 @@ namespace MellaRa.Views {
         private WebView browser;
         public UserInfo() {
             InitializeComponent();
+            listCompany.ItemTemplate = CreateCompanyTemplate();
             BindingContext = this;
             MessagingCenter.Subscribe<App>((App)Application.Current, "RefreshUserInfo", (sender) => {
                 Refresh();

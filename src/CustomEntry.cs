@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace MellaRa
+{
+    /// <summary>
+    /// The app's entry; the platforms draw it without the native underline.
+    /// </summary>
+    public class CustomEntry : Entry
+    {
+    }
+}
