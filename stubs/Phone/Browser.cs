@@ -22,14 +22,12 @@ namespace Phone
 
     public class Browser
     {
-        private readonly UiThread ui;
         private readonly HttpClient http;
         private readonly ConditionalWeakTable<WebView, string> requested = new ConditionalWeakTable<WebView, string>();
         private readonly ConditionalWeakTable<WebView, WebPage> pages = new ConditionalWeakTable<WebView, WebPage>();
 
-        public Browser(UiThread ui)
+        public Browser()
         {
-            this.ui = ui;
             http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = new CookieContainer() });
         }
 
@@ -50,49 +48,47 @@ namespace Phone
             if (source != null && source != last)
             {
                 requested.AddOrUpdate(view, source);
-                _ = Navigate(view, source);
+                Navigate(view, source);
             }
         }
 
-        public async Task Navigate(WebView view, string url)
+        /// <summary>
+        /// Async void, so the UI thread counts it as running and an exception from a handler
+        /// stops the app as it would on the phone. It starts as work of its own on the UI thread,
+        /// so the phone catches up with the screen after each piece of it.
+        /// </summary>
+        public async void Navigate(WebView view, string url)
         {
-            ui.Loading++;
-            try
+            await Task.Yield();
+            var controller = (IWebViewController)view;
+            while (true)
             {
-                var controller = (IWebViewController)view;
-                while (true)
+                var source = new UrlWebViewSource { Url = url };
+                var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, url);
+                controller.SendNavigating(navigating);
+                if (navigating.Cancel)
                 {
-                    var source = new UrlWebViewSource { Url = url };
-                    var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, url);
-                    controller.SendNavigating(navigating);
-                    if (navigating.Cancel)
-                    {
-                        return;
-                    }
-                    HttpResponseMessage response;
-                    try
-                    {
-                        response = await http.GetAsync(url);
-                    }
-                    catch (HttpRequestException e)
-                    {
-                        pages.AddOrUpdate(view, new WebPage { Url = url, Heading = "Web page not available", Text = { e.Message } });
-                        controller.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Failure));
-                        return;
-                    }
-                    if ((int)response.StatusCode >= 300 && (int)response.StatusCode < 400 && response.Headers.Location != null)
-                    {
-                        url = new Uri(new Uri(url), response.Headers.Location).ToString();
-                        continue;
-                    }
-                    pages.AddOrUpdate(view, Parse(url, await response.Content.ReadAsStringAsync()));
-                    controller.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Success));
                     return;
                 }
-            }
-            finally
-            {
-                ui.Loading--;
+                HttpResponseMessage response;
+                try
+                {
+                    response = await http.GetAsync(url);
+                }
+                catch (HttpRequestException e)
+                {
+                    pages.AddOrUpdate(view, new WebPage { Url = url, Heading = "Web page not available", Text = { e.Message } });
+                    controller.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Failure));
+                    return;
+                }
+                if ((int)response.StatusCode >= 300 && (int)response.StatusCode < 400 && response.Headers.Location != null)
+                {
+                    url = new Uri(new Uri(url), response.Headers.Location).ToString();
+                    continue;
+                }
+                pages.AddOrUpdate(view, Parse(url, await response.Content.ReadAsStringAsync()));
+                controller.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Success));
+                return;
             }
         }
 

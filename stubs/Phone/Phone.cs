@@ -40,7 +40,7 @@ namespace Phone
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             DependencyService.Register<ILocalize, Localize>();
             DependencyService.Register<ILodingPageService, LoadingPageService>();
-            browser = new Browser(ui);
+            browser = new Browser();
         }
 
         private static Page Root => Application.Current.MainPage;
@@ -278,7 +278,7 @@ namespace Phone
                         foreach (var line in web.Text)
                             screen.AppendLine("  " + System.Text.RegularExpressions.Regex.Replace(line, "\u0001(\\d+)\u0001", m => "[" + (first + int.Parse(m.Groups[1].Value)) + "] "));
                         foreach (var link in web.Links)
-                            links.Add(() => _ = browser.Navigate(view, link.Url));
+                            links.Add(() => browser.Navigate(view, link.Url));
                         break;
                 }
             }
@@ -290,7 +290,10 @@ namespace Phone
             if (list.ItemTemplate?.CreateContent() is ViewCell cell)
             {
                 cell.BindingContext = item;
-                return string.Join(" ", Enumerable.Prepend(cell.View.LogicalChildren, cell.View).OfType<Label>().Select(l => l.Text));
+                var views = Enumerable.Prepend(cell.View.LogicalChildren, cell.View).OfType<View>().ToList();
+                // A row is indented by its margins and marked by a background of its own.
+                return new string(' ', (int)views.Sum(v => v.Margin.Left) / 10) + (cell.View.BackgroundColor.A > 0 ? "> " : "")
+                    + string.Join(" ", views.OfType<Label>().Select(l => l.Text));
             }
             return item.ToString();
         }

@@ -25,11 +25,9 @@ namespace Phone
         public Thread Thread { get; } = Thread.CurrentThread;
 
         /// <summary>
-        /// Async void methods still running, and web pages still loading.
+        /// Async void methods still running, web page loads among them.
         /// </summary>
-        public int Busy => running + Loading;
-
-        public int Loading { get; set; }
+        public int Busy => running;
 
         public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
 

@@ -1,0 +1,63 @@
+using System.Net;
+using System.Net.Sockets;
+using System.IO;
+using Xunit;
+
+namespace MellaRa.Tests
+{
+    /// <summary>
+    /// The error paths that the jobs rest on; the alert's two ways to close ride along.
+    /// </summary>
+    public class ErrorPathTests : PhoneTest
+    {
+        [Fact]
+        public void WrongPassword_ShowsThePortalsMessage_ClearsThePassword_OkClosesTheAlert()
+        {
+            Start();
+            var screen = SignIn("ali", "yanlis");
+            Assert.Contains("== AlertPage over Login", screen);
+            Assert.Contains("alertMsg: \"Kullanıcı adı veya şifre hatalı.\"", screen);
+            screen = Do("tap btnOk");
+            Assert.StartsWith("== Login ==", screen);
+            Assert.Contains("txtUser [entry] \"ali\"", screen);
+            Assert.Contains("txtPass [entry] (Şifre)", screen);
+        }
+
+        [Fact]
+        public void Offline_ShowsTheConnectionMessage_ABackgroundTapClosesTheAlert()
+        {
+            Start(offline: true);
+            var screen = SignIn("ali", "Ali.2024");
+            Assert.Contains("alertMsg: \"İnternet bağlantısı yok.", screen);
+            Assert.StartsWith("== Login ==", Do("outside"));
+        }
+
+        [Fact]
+        public void NoPortalAtTheAddress_ShowsTheServerMessage_AndClearsBothFields()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            File.WriteAllText(InfoFile, "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            listener.Stop();
+            Start();
+            var screen = SignIn("ali", "Ali.2024");
+            Assert.Contains("alertMsg: \"Sunucuya bağlanılamadı.", screen);
+            screen = Do("tap btnOk");
+            Assert.Contains("txtUser [entry] (Kullanıcı adı)", screen);
+            Assert.Contains("txtPass [entry] (Şifre)", screen);
+        }
+
+        [Fact]
+        public void RefusedPasswordChange_ShowsItsMessage_ClearsTheFields_AndStaysOnThePage()
+        {
+            Start();
+            SignIn("ali", "Ali.2024");
+            var screen = Do("menu", "tap btnUserInfo", "tap btnFont2", "type txtoldpass yanlis", "type txtPass a", "type txtPassConf a", "tap btnSavePass");
+            Assert.Contains("alertMsg: \"Eski şifre hatalı.\"", screen);
+            screen = Do("tap btnOk");
+            Assert.StartsWith("== UserInfo", screen);
+            Assert.Contains("txtoldpass [entry] (Eski şifre)", screen);
+            Assert.Contains("txtPassConf [entry] (Yeni şifre (tekrar))", screen);
+        }
+    }
+}
