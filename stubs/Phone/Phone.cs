@@ -22,6 +22,7 @@ namespace Phone
         private readonly Browser browser;
         private readonly StringBuilder said = new StringBuilder();
         private readonly List<Action> links = new List<Action>();
+        private readonly LoadingPageService loading = new LoadingPageService();
         private Page mainPage;
         private Page shownPage;
 
@@ -33,13 +34,11 @@ namespace Phone
             SynchronizationContext.SetSynchronizationContext(ui);
             DeviceDisplay.MainDisplayInfo = small ? new DisplayInfo(720, 1280) : new DisplayInfo(1080, 1920);
             Connectivity.NetworkAccess = offline ? NetworkAccess.None : NetworkAccess.Internet;
-            Localize.Culture = culture ?? CultureInfo.CurrentCulture;
-            new LoadingPageService().HideLoadingPage();
             Device.PlatformServices = new PlatformServices(ui, Say);
             Device.Info = new Screen();
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
-            DependencyService.Register<ILocalize, Localize>();
-            DependencyService.Register<ILodingPageService, LoadingPageService>();
+            DependencyService.RegisterSingleton<ILocalize>(new Localize(culture ?? CultureInfo.CurrentCulture));
+            DependencyService.RegisterSingleton<ILodingPageService>(loading);
             browser = new Browser();
         }
 
@@ -225,7 +224,7 @@ namespace Phone
                 screen.AppendLine(message);
             var page = Shown;
             screen.AppendLine("== " + page.GetType().Name + (Popup != null ? " over " + Leaf(Top).GetType().Name : "") + (string.IsNullOrEmpty(page.Title) ? "" : " \"" + page.Title + "\"") + " ==");
-            if (LoadingPageService.Shown)
+            if (loading.Shown)
                 screen.AppendLine("(loading)");
             links.Clear();
             var names = Names(page);

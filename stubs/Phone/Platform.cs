@@ -15,7 +15,8 @@ using Xamarin.Forms.Internals;
 namespace Phone
 {
     /// <summary>
-    /// The phone's one UI thread: every command and continuation runs here, in order.
+    /// The phone's one UI thread: every command and continuation runs here, in order. It counts
+    /// the async void methods still running, web page loads among them.
     /// </summary>
     public class UiThread : SynchronizationContext
     {
@@ -23,11 +24,6 @@ namespace Phone
         private int running;
 
         public Thread Thread { get; } = Thread.CurrentThread;
-
-        /// <summary>
-        /// Async void methods still running, web page loads among them.
-        /// </summary>
-        public int Busy => running;
 
         public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
 
@@ -44,7 +40,7 @@ namespace Phone
         public void RunUntilIdle(Action step)
         {
             step();
-            while (queue.Count > 0 || Busy > 0)
+            while (queue.Count > 0 || running > 0)
             {
                 if (!queue.TryTake(out var work, TimeSpan.FromSeconds(30)))
                 {
@@ -130,7 +126,12 @@ namespace Phone
     /// </summary>
     public class Localize : ILocalize
     {
-        public static CultureInfo Culture { get; set; } = CultureInfo.CurrentCulture;
+        public Localize(CultureInfo culture)
+        {
+            Culture = culture;
+        }
+
+        public CultureInfo Culture { get; }
 
         public void SetLocale()
         {
@@ -146,9 +147,9 @@ namespace Phone
     /// </summary>
     public class LoadingPageService : ILodingPageService
     {
-        public static ContentPage Page { get; private set; }
+        public ContentPage Page { get; private set; }
 
-        public static bool Shown { get; private set; }
+        public bool Shown { get; private set; }
 
         public void InitLoadingPage(ContentPage loadingIndicatorPage) => Page = loadingIndicatorPage;
 
