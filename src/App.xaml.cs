@@ -71,6 +71,7 @@ namespace MellaRa
                 // Texts follow the device culture only on Android and iOS. Other platforms keep
                 // the default.
                 MellaRa.App_GlobalResources.ln.Culture = DependencyService.Get<Helpers.ILocalize>().GetCurrentCultureInfo();
+                Parameters.DefaultLang = MellaRa.App_GlobalResources.ln.Culture.ToString();
             }
 
             LoadStyles();

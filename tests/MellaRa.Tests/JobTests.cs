@@ -46,6 +46,9 @@ namespace MellaRa.Tests
             Assert.Contains("2 Ege Çelik Konstrüksiyon", screen);
             Assert.Contains("btnOk [button] \"Devam\"", screen);
             Assert.Contains("Kaynak İzleme — Ege Çelik Konstrüksiyon", Do("pick listdb 2", "tap btnOk"));
+
+            Start(culture: "en-US");
+            Assert.Contains("Weld Monitoring — Demir Otomotiv", SignIn("ali", "Ali.2024"));
         }
 
         [Fact]

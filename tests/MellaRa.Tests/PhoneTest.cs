@@ -37,11 +37,11 @@ namespace MellaRa.Tests
         protected static string InfoFile => Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory, "info.xml");
 
         /// <summary>
-        /// Starts the app on a Turkish phone and gives its first screen.
+        /// Starts the app on a phone, Turkish unless told otherwise, and gives its first screen.
         /// </summary>
-        protected string Start(bool small = false, bool offline = false)
+        protected string Start(bool small = false, bool offline = false, string culture = "tr-TR")
         {
-            Phone = new Phone.Phone(small, offline, new CultureInfo("tr-TR"));
+            Phone = new Phone.Phone(small, offline, new CultureInfo(culture));
             return Phone.Start();
         }
 
