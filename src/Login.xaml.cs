@@ -127,11 +127,11 @@ namespace MellaRa
                     baseUri = new Uri(App.Parameters.ServerAddress + "/Login/MobileLogin");
                     if (App.Parameters.SelectedLang != null)
                     {
-                        myUri = new Uri(baseUri, "?U=" + App.Parameters.Username + "&P=" + App.Parameters.Password + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.SelectedLang);
+                        myUri = new Uri(baseUri, "?U=" + Uri.EscapeDataString(App.Parameters.Username) + "&P=" + Uri.EscapeDataString(App.Parameters.Password) + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.SelectedLang);
                     }
                     else
                     {
-                        myUri = new Uri(baseUri, "?U=" + App.Parameters.Username + "&P=" + App.Parameters.Password + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.DefaultLang);
+                        myUri = new Uri(baseUri, "?U=" + Uri.EscapeDataString(App.Parameters.Username) + "&P=" + Uri.EscapeDataString(App.Parameters.Password) + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.DefaultLang);
                     }
 
                     var myHandler = new RedirectHandler(new HttpClientHandler()
@@ -157,11 +157,11 @@ namespace MellaRa
                         App.Parameters.DbID = trends[0].CompanyID;
                         if (App.Parameters.SelectedLang != null)
                         {
-                            myUri = new Uri(baseUri, "?U=" + App.Parameters.Username + "&P=" + App.Parameters.Password + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.SelectedLang);
+                            myUri = new Uri(baseUri, "?U=" + Uri.EscapeDataString(App.Parameters.Username) + "&P=" + Uri.EscapeDataString(App.Parameters.Password) + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.SelectedLang);
                         }
                         else
                         {
-                            myUri = new Uri(baseUri, "?U=" + App.Parameters.Username + "&P=" + App.Parameters.Password + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.DefaultLang);
+                            myUri = new Uri(baseUri, "?U=" + Uri.EscapeDataString(App.Parameters.Username) + "&P=" + Uri.EscapeDataString(App.Parameters.Password) + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.DefaultLang);
                         }
                         App.Parameters.Url = myUri.ToString();
 
@@ -172,6 +172,10 @@ namespace MellaRa
                     else if (trends.Count > 1)
                     {
                         OnGetList();
+                    }
+                    else
+                    {
+                        my_activity_indicator.IsRunning = false;
                     }
                 }
                 else
@@ -185,11 +189,11 @@ namespace MellaRa
                     var client = new HttpClient(myHandler);
                     if (App.Parameters.SelectedLang != null)
                     {
-                        myUri = new Uri(baseUri, "?U=" + App.Parameters.Username + "&P=" + App.Parameters.Password + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.SelectedLang);
+                        myUri = new Uri(baseUri, "?U=" + Uri.EscapeDataString(App.Parameters.Username) + "&P=" + Uri.EscapeDataString(App.Parameters.Password) + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.SelectedLang);
                     }
                     else
                     {
-                        myUri = new Uri(baseUri, "?U=" + App.Parameters.Username + "&P=" + App.Parameters.Password + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.DefaultLang);
+                        myUri = new Uri(baseUri, "?U=" + Uri.EscapeDataString(App.Parameters.Username) + "&P=" + Uri.EscapeDataString(App.Parameters.Password) + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.DefaultLang);
                     }
                     App.Parameters.Url = myUri.ToString();                    
                     var stackInfo = await client.GetStringAsync(myUri.OriginalString);
@@ -281,7 +285,7 @@ namespace MellaRa
 
         protected override void OnDisappearing()
         {
-            base.OnAppearing();
+            base.OnDisappearing();
             MessagingCenter.Send (this, "AllowLandscape");
         }
 

@@ -181,11 +181,11 @@ namespace MellaRa.Views
                     var searchTextbox = txtSearch.Text;
 
                     baseUri = new Uri(App.Parameters.ServerAddress + "/Welding/MobileWelding");
-                    // The search text is appended without encoding. Because the relative part
+                    // The search text is escaped for the query. Because the relative part
                     // starts with "?", it replaces only the query of the base URI, e.g. base
                     // ".../Welding/MobileWelding" with "abc" gives
                     // ".../Welding/MobileWelding?s=abc".
-                    myUri = new Uri(baseUri, "?s=" + searchTextbox);
+                    myUri = new Uri(baseUri, "?s=" + Uri.EscapeDataString(searchTextbox));
 
                     // The built URL is handed over through shared parameters, and
                     // WeldMonitoringLocDetail reads it from there.
@@ -239,7 +239,7 @@ namespace MellaRa.Views
                 // This is the same URL building as in imgBtnSearch_Clicked. Keep both in step if
                 // the search path or parameter changes.
                 baseUri = new Uri(App.Parameters.ServerAddress + "/Welding/MobileWelding");
-                myUri = new Uri(baseUri, "?s=" + searchTextbox);
+                myUri = new Uri(baseUri, "?s=" + Uri.EscapeDataString(searchTextbox));
 
                 App.Parameters.WeldingSearchUrl = myUri.ToString();
 

@@ -214,31 +214,38 @@ namespace MellaRa.Views
 
             btnLogout.Clicked += async (sender, e) =>
             {
-                // Plain string concatenation, so ServerAddress must not end with a slash or the
-                // path gets a double slash.
-                baseUri = new Uri(App.Parameters.ServerAddress +
-                                               "/Login/MobileLogout");
-
-
-                // A new handler with an empty cookie container is built on every logout, so this
-                // request carries no cookies from any earlier client.
-                HttpClientHandler handler = new HttpClientHandler();
-                handler.AllowAutoRedirect = true;
-                // Up to 100 redirects are followed automatically before the request fails.
-                handler.MaxAutomaticRedirections = 100;
-                handler.CookieContainer = new CookieContainer();
-
-                HttpClient client = new HttpClient(new RedirectHandler(handler));
-
-
-                // A failed connection throws out of this async handler, and nothing here catches
-                // it.
-                HttpResponseMessage response = await client.GetAsync(baseUri.OriginalString);
-                // Login replaces the main page only on a success status. On any other status the
-                // user stays in the app.
-                if (response.IsSuccessStatusCode)
+                try
                 {
-                    Application.Current.MainPage = new Login();
+                    // Plain string concatenation, so ServerAddress must not end with a slash or the
+                    // path gets a double slash.
+                    baseUri = new Uri(App.Parameters.ServerAddress +
+                                                   "/Login/MobileLogout");
+
+
+                    // A new handler with an empty cookie container is built on every logout, so this
+                    // request carries no cookies from any earlier client.
+                    HttpClientHandler handler = new HttpClientHandler();
+                    handler.AllowAutoRedirect = true;
+                    // Up to 100 redirects are followed automatically before the request fails.
+                    handler.MaxAutomaticRedirections = 100;
+                    handler.CookieContainer = new CookieContainer();
+
+                    HttpClient client = new HttpClient(new RedirectHandler(handler));
+
+
+                    // A failed connection is caught below, which shows the server message.
+                    HttpResponseMessage response = await client.GetAsync(baseUri.OriginalString);
+                    // Login replaces the main page only on a success status. On any other status the
+                    // user stays in the app.
+                    if (response.IsSuccessStatusCode)
+                    {
+                        Application.Current.MainPage = new Login();
+                    }
+                }
+                catch (Exception)
+                {
+                    App.Parameters.AlertMsg = MellaRa.App_GlobalResources.ln.msg_err_server;
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertPage(), true);
                 }
             };
 

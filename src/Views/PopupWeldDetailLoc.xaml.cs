@@ -77,7 +77,12 @@ namespace MellaRa.Views
 
                 my_activity_indicator.IsRunning = false;
             }
-            catch (Exception) { return; }
+            catch (Exception)
+            {
+                my_activity_indicator.IsRunning = false;
+                App.Parameters.AlertMsg = MellaRa.App_GlobalResources.ln.msg_err_server;
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertPage(), true);
+            }
         }
 
         private async void listLocItem_ItemSelected(object sender, SelectedItemChangedEventArgs e)

@@ -91,7 +91,9 @@ namespace MellaRa.Views
             }
             catch (Exception)
             {
-                return;
+                my_activity_indicator.IsRunning = false;
+                App.Parameters.AlertMsg = MellaRa.App_GlobalResources.ln.msg_err_server;
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertPage(), true);
             }
         }
 

@@ -25,6 +25,7 @@ namespace MellaRa.Views
         {
             InitializeComponent();
             BindingContext = this;
+            MessagingCenter.Unsubscribe<App>((App)Application.Current, "RefreshSettings");
             MessagingCenter.Subscribe<App>((App)Application.Current, "RefreshSettings", (sender) =>
             {
                 Refresh();
@@ -43,7 +44,8 @@ namespace MellaRa.Views
             }
             else
             {
-                new Settings();
+                my_activity_indicator.IsRunning = true;
+                GetLangList();
             }
         }
 
@@ -63,15 +65,15 @@ namespace MellaRa.Views
                 baseUri = new Uri(App.Parameters.ServerAddress + "/Login/MobileLogin");
                 if (App.Parameters.SelectedLang != null)
                 {
-                    myUri = new Uri(baseUri, "?U=" + App.Parameters.Username
-                                + "&P=" + App.Parameters.Password
+                    myUri = new Uri(baseUri, "?U=" + Uri.EscapeDataString(App.Parameters.Username)
+                                + "&P=" + Uri.EscapeDataString(App.Parameters.Password)
                                 + "&S=" + App.Parameters.DbID
                                 + "&L=" + App.Parameters.SelectedLang);
                 }
                 else
                 {
-                    myUri = new Uri(baseUri, "?U=" + App.Parameters.Username
-                                           + "&P=" + App.Parameters.Password
+                    myUri = new Uri(baseUri, "?U=" + Uri.EscapeDataString(App.Parameters.Username)
+                                           + "&P=" + Uri.EscapeDataString(App.Parameters.Password)
                                            + "&S=" + App.Parameters.DbID
                                            + "&L=" + App.Parameters.DefaultLang);
 
@@ -94,66 +96,77 @@ namespace MellaRa.Views
             }
             catch (Exception)
             {
+                my_activity_indicator.IsRunning = false;
+                App.Parameters.AlertMsg = MellaRa.App_GlobalResources.ln.msg_err_server;
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertPage(), true);
             }
         }
 
         async void ListLang_ItemSelected(System.Object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
         {
-            Language selectedLang = e.SelectedItem as Language;
-            selectedLang.LanguageCode = selectedLang.LanguageCode.Split('.').First();
-            CultureInfo culture = new CultureInfo(selectedLang.LanguageCode);
-            Thread.CurrentThread.CurrentCulture = culture;
-            Thread.CurrentThread.CurrentUICulture = culture;
-            MellaRa.App_GlobalResources.ln.Culture = culture;
-            App.Parameters.SelectedLang = culture.ToString();
-
-            var http = new HttpClientHandler
+            try
             {
-                AllowAutoRedirect = true,
-                MaxAutomaticRedirections = 100,
-                CookieContainer = new CookieContainer()
-            };
+                Language selectedLang = e.SelectedItem as Language;
+                selectedLang.LanguageCode = selectedLang.LanguageCode.Split('.').First();
+                CultureInfo culture = new CultureInfo(selectedLang.LanguageCode);
+                Thread.CurrentThread.CurrentCulture = culture;
+                Thread.CurrentThread.CurrentUICulture = culture;
+                MellaRa.App_GlobalResources.ln.Culture = culture;
+                App.Parameters.SelectedLang = culture.ToString();
 
-            var client = new HttpClient(new MellaRa.Helpers.RedirectHandler(http));
-
-            baseUri = new Uri(App.Parameters.ServerAddress + "/Login/MobileLogin");
-            myUri = new Uri(baseUri, "?U=" + App.Parameters.Username
-                        + "&P=" + App.Parameters.Password
-                        + "&S=" + App.Parameters.DbID
-                        + "&L=" + App.Parameters.SelectedLang);
-            App.Parameters.Url = myUri.ToString();
-            var loginresponse = await client.GetStringAsync(myUri.OriginalString);
-
-            if (Device.OS == TargetPlatform.Android)
-            {
-                hybridWebView = new HybridWebView
+                var http = new HttpClientHandler
                 {
-                    IsVisible = false,
-                    Uri = App.Parameters.Url,
-                    VerticalOptions = LayoutOptions.FillAndExpand,
-                    HorizontalOptions = LayoutOptions.FillAndExpand,
-                    BackgroundColor = Color.FromHex("2c3043")
+                    AllowAutoRedirect = true,
+                    MaxAutomaticRedirections = 100,
+                    CookieContainer = new CookieContainer()
                 };
 
-                this.Content = hybridWebView;
-            }
-            else if (Device.OS == TargetPlatform.iOS)
-            {
-              var browser1 = this;
-              var browser2 = new WebView
-              {
-                IsVisible = false,
-                Source = App.Parameters.Url,
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-                VerticalOptions = LayoutOptions.FillAndExpand,
-                BackgroundColor = Color.FromHex("2c3043"),
-              };
-              browser1.browser = browser2;
-              this.Content = browser;
-            }
+                var client = new HttpClient(new MellaRa.Helpers.RedirectHandler(http));
+
+                baseUri = new Uri(App.Parameters.ServerAddress + "/Login/MobileLogin");
+                myUri = new Uri(baseUri, "?U=" + Uri.EscapeDataString(App.Parameters.Username)
+                            + "&P=" + Uri.EscapeDataString(App.Parameters.Password)
+                            + "&S=" + App.Parameters.DbID
+                            + "&L=" + App.Parameters.SelectedLang);
+                App.Parameters.Url = myUri.ToString();
+                var loginresponse = await client.GetStringAsync(myUri.OriginalString);
+
+                if (Device.OS == TargetPlatform.Android)
+                {
+                    hybridWebView = new HybridWebView
+                    {
+                        IsVisible = false,
+                        Uri = App.Parameters.Url,
+                        VerticalOptions = LayoutOptions.FillAndExpand,
+                        HorizontalOptions = LayoutOptions.FillAndExpand,
+                        BackgroundColor = Color.FromHex("2c3043")
+                    };
+
+                    this.Content = hybridWebView;
+                }
+                else if (Device.OS == TargetPlatform.iOS)
+                {
+                  var browser1 = this;
+                  var browser2 = new WebView
+                  {
+                    IsVisible = false,
+                    Source = App.Parameters.Url,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    BackgroundColor = Color.FromHex("2c3043"),
+                  };
+                  browser1.browser = browser2;
+                  this.Content = browser;
+                }
             
-            await Navigation.PushModalAsync(new MainPage());
-            App.Parameters.CurrentPage = typeof(Detail);
+                await Navigation.PushModalAsync(new MainPage());
+                App.Parameters.CurrentPage = typeof(Detail);
+            }
+            catch (Exception)
+            {
+                App.Parameters.AlertMsg = MellaRa.App_GlobalResources.ln.msg_err_server;
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlertPage(), true);
+            }
         }
 
         protected override bool OnBackButtonPressed()

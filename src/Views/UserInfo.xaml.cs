@@ -26,6 +26,7 @@ namespace MellaRa.Views {
             InitializeComponent();
             listCompany.ItemTemplate = CreateCompanyTemplate();
             BindingContext = this;
+            MessagingCenter.Unsubscribe<App>((App)Application.Current, "RefreshUserInfo");
             MessagingCenter.Subscribe<App>((App)Application.Current, "RefreshUserInfo", (sender) => {
                 Refresh();
                
@@ -40,8 +41,6 @@ namespace MellaRa.Views {
             if (App.Parameters.CurrentPage != typeof(UserInfo)) {
                 App.Parameters.CurrentPage = typeof(UserInfo);
                 await App.NavigateMasterDetail(new UserInfo());
-            } else {
-                UserInfo userInfo = new UserInfo();
             }
             stack1.IsVisible = false;
             stack2.IsVisible = false;
@@ -58,6 +57,9 @@ namespace MellaRa.Views {
             DbItems selection = e.SelectedItem as DbItems;
 
             var item = selection;
+            if (item == null) {
+                return;
+            }
             _selectedID = item.CompanyID;
             App.Parameters.DbID = _selectedID;
 
@@ -110,10 +112,10 @@ namespace MellaRa.Views {
             try {
                 baseUri = new Uri(App.Parameters.ServerAddress + "/Login/MobileLogin");
                 if (App.Parameters.SelectedLang != null) {
-                    myUri = new Uri(baseUri, "?U=" + App.Parameters.Username + "&P=" + App.Parameters.Password + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.SelectedLang);
+                    myUri = new Uri(baseUri, "?U=" + Uri.EscapeDataString(App.Parameters.Username) + "&P=" + Uri.EscapeDataString(App.Parameters.Password) + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.SelectedLang);
                 }
                 else {
-                    myUri = new Uri(baseUri, "?U=" + App.Parameters.Username + "&P=" + App.Parameters.Password + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.DefaultLang);
+                    myUri = new Uri(baseUri, "?U=" + Uri.EscapeDataString(App.Parameters.Username) + "&P=" + Uri.EscapeDataString(App.Parameters.Password) + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.DefaultLang);
                 }
                 var handler = new RedirectHandler(new HttpClientHandler() {
                     AllowAutoRedirect = true,
@@ -129,60 +131,70 @@ namespace MellaRa.Views {
 
                 var searchResults = JsonConvert.DeserializeObject<List<DbItems>>(jsonresult);
                 trends = new ObservableCollection<DbItems>(searchResults);
-                if (trends.Count > 1) {
-                    my_activity_indicator.IsRunning = false;
-                }
+                my_activity_indicator.IsRunning = false;
                 listCompany.ItemsSource = trends;
                 listCompany.SelectedItem = trends.Where(x => x.Active == "selected").FirstOrDefault();
 
-            } catch (WebException) {
+            } catch (Exception) {
+                my_activity_indicator.IsRunning = false;
+                App.Parameters.AlertMsg = MellaRa.App_GlobalResources.ln.msg_err_server;
+                await PopupNavigation.Instance.PushAsync(new AlertPage());
             }
         }
         [Obsolete]
         private async void btnSavePass_Clicked(object sender, EventArgs e) {
-            activity_indicator.IsRunning = true;
-            txtoldpass.Text = txtoldpass.Text.Replace(" ", "");
-            txtPass.Text = txtPass.Text.Replace(" ", "");
-            txtPassConf.Text = txtPassConf.Text.Replace(" ", "");
+            try {
+                activity_indicator.IsRunning = true;
+                txtoldpass.Text = txtoldpass.Text.Replace(" ", "");
+                txtPass.Text = txtPass.Text.Replace(" ", "");
+                txtPassConf.Text = txtPassConf.Text.Replace(" ", "");
 
-            txtoldpass.Text = Encryptdata(txtoldpass.Text);
-            txtPass.Text = Encryptdata(txtPass.Text);
-            txtPassConf.Text = Encryptdata(txtPassConf.Text);
+                txtoldpass.Text = Encryptdata(txtoldpass.Text);
+                txtPass.Text = Encryptdata(txtPass.Text);
+                txtPassConf.Text = Encryptdata(txtPassConf.Text);
 
-            baseUri = new Uri(App.Parameters.ServerAddress + "/Login/MobileLogin");
-            if (App.Parameters.SelectedLang != null) {
-                myUri = new Uri(baseUri, "?U=" + App.Parameters.Username + "&P=" + App.Parameters.Password + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.SelectedLang);
-            }
-            else {
-                myUri = new Uri(baseUri, "?U=" + App.Parameters.Username + "&P=" + App.Parameters.Password + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.DefaultLang);
-            }
-            var handler = new RedirectHandler(new HttpClientHandler() {
-                AllowAutoRedirect = true,
-                MaxAutomaticRedirections = 100,
-                CookieContainer = new CookieContainer()
-            });
-            HttpClient client = new HttpClient(handler);
-            await client.GetStringAsync(myUri.OriginalString);
+                baseUri = new Uri(App.Parameters.ServerAddress + "/Login/MobileLogin");
+                if (App.Parameters.SelectedLang != null) {
+                    myUri = new Uri(baseUri, "?U=" + Uri.EscapeDataString(App.Parameters.Username) + "&P=" + Uri.EscapeDataString(App.Parameters.Password) + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.SelectedLang);
+                }
+                else {
+                    myUri = new Uri(baseUri, "?U=" + Uri.EscapeDataString(App.Parameters.Username) + "&P=" + Uri.EscapeDataString(App.Parameters.Password) + "&S=" + App.Parameters.DbID + "&L=" + App.Parameters.DefaultLang);
+                }
+                var handler = new RedirectHandler(new HttpClientHandler() {
+                    AllowAutoRedirect = true,
+                    MaxAutomaticRedirections = 100,
+                    CookieContainer = new CookieContainer()
+                });
+                HttpClient client = new HttpClient(handler);
+                await client.GetStringAsync(myUri.OriginalString);
 
 
-            baseUri = new Uri(App.Parameters.ServerAddress + "/Login/MobileChangePassword");
-            myUri = new Uri(baseUri, "?s1=" + txtoldpass.Text + "&s2=" + txtPass.Text + "&s3=" + txtPassConf.Text);
-            var jsonresult = await client.GetStringAsync(myUri.OriginalString);
+                baseUri = new Uri(App.Parameters.ServerAddress + "/Login/MobileChangePassword");
+                myUri = new Uri(baseUri, "?s1=" + Uri.EscapeDataString(txtoldpass.Text) + "&s2=" + Uri.EscapeDataString(txtPass.Text) + "&s3=" + Uri.EscapeDataString(txtPassConf.Text));
+                var jsonresult = await client.GetStringAsync(myUri.OriginalString);
 
-            var searchResults = JsonConvert.DeserializeObject<Message>(jsonresult);
-            App.Parameters.AlertMsg = searchResults.msg;
-            await PopupNavigation.Instance.PushAsync(new AlertPage());
+                var searchResults = JsonConvert.DeserializeObject<Message>(jsonresult);
+                App.Parameters.AlertMsg = searchResults.msg;
+                await PopupNavigation.Instance.PushAsync(new AlertPage());
             
-            activity_indicator.IsRunning = false;
+                activity_indicator.IsRunning = false;
 
-            if (App.Parameters.AlertMsg.Contains("güncellendi")) {
-                Application.Current.MainPage = new Login();
-            } else {
+                if (App.Parameters.AlertMsg.Contains("güncellendi")) {
+                    Application.Current.MainPage = new Login();
+                } else {
+                    txtoldpass.Text = "";
+                    txtPass.Text = "";
+                    txtPassConf.Text = "";
+                }
+
+            } catch (Exception) {
+                activity_indicator.IsRunning = false;
                 txtoldpass.Text = "";
                 txtPass.Text = "";
                 txtPassConf.Text = "";
+                App.Parameters.AlertMsg = MellaRa.App_GlobalResources.ln.msg_err_server;
+                await PopupNavigation.Instance.PushAsync(new AlertPage());
             }
-
         }
         private string Encryptdata(string input) {
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(input));
@@ -190,7 +202,7 @@ namespace MellaRa.Views {
 
         private void txtoldpass_TextChanged(object sender, TextChangedEventArgs e) {
             try {
-                if (txtoldpass.Text != null && txtPass.Text != null && txtPassConf.Text != null) {
+                if (!string.IsNullOrEmpty(txtoldpass.Text) && !string.IsNullOrEmpty(txtPass.Text) && !string.IsNullOrEmpty(txtPassConf.Text)) {
                     btnSavePass.IsEnabled = true;
                 } else {
                     btnSavePass.IsEnabled = false;
@@ -203,7 +215,7 @@ namespace MellaRa.Views {
         }
         private void txtPass_TextChanged(object sender, TextChangedEventArgs e) {
             try {
-                if (txtoldpass.Text != null && txtPass.Text != null && txtPassConf.Text != null) {
+                if (!string.IsNullOrEmpty(txtoldpass.Text) && !string.IsNullOrEmpty(txtPass.Text) && !string.IsNullOrEmpty(txtPassConf.Text)) {
                     btnSavePass.IsEnabled = true;
                 } else {
                     btnSavePass.IsEnabled = false;
@@ -216,7 +228,7 @@ namespace MellaRa.Views {
         }
         private void txtPassConf_TextChanged(object sender, TextChangedEventArgs e) {
             try {
-                if (txtoldpass.Text != null && txtPass.Text != null && txtPassConf.Text != null) {
+                if (!string.IsNullOrEmpty(txtoldpass.Text) && !string.IsNullOrEmpty(txtPass.Text) && !string.IsNullOrEmpty(txtPassConf.Text)) {
                     btnSavePass.IsEnabled = true;
                 } else {
                     btnSavePass.IsEnabled = false;

@@ -109,10 +109,9 @@ namespace MellaRa.Views
                     TitleTxt.IsVisible = false;
                     txtSearch.IsVisible = true;
                     imgBtnClose.IsVisible = true;
-                    // The search term is the text after the last '='. For example,
-                    // ".../MobileWelding?s=pipe" gives "pipe". A term that itself contains '='
-                    // comes back shortened.
-                    txtSearch.Text = App.Parameters.WeldingSearchUrl.Split('=').Last();
+                    // The search term is the unescaped text after the last '='. For example,
+                    // ".../MobileWelding?s=pipe" gives "pipe".
+                    txtSearch.Text = Uri.UnescapeDataString(App.Parameters.WeldingSearchUrl.Split('=').Last());
                     txtSearch.Unfocus();
                 }
 
@@ -178,7 +177,7 @@ namespace MellaRa.Views
             {
                 string _text = txtSearch.Text;
                 baseUri = new Uri(App.Parameters.ServerAddress + "/Welding/MobileWelding");
-                myUri = new Uri(baseUri, "?s=" + _text);
+                myUri = new Uri(baseUri, "?s=" + Uri.EscapeDataString(_text));
                 App.Parameters.WeldingSearchUrl = myUri.ToString();
                 App.Parameters.Url = App.Parameters.WeldingSearchUrl;
                 if (Device.OS == TargetPlatform.iOS)
@@ -248,7 +247,7 @@ namespace MellaRa.Views
             {
                 string _text = txtSearch.Text;
                 baseUri = new Uri(App.Parameters.ServerAddress + "/Welding/MobileWelding");
-                myUri = new Uri(baseUri, "?s=" + _text);
+                myUri = new Uri(baseUri, "?s=" + Uri.EscapeDataString(_text));
                 App.Parameters.WeldingSearchUrl = myUri.ToString();
                 App.Parameters.Url = App.Parameters.WeldingSearchUrl;
                 if (Device.OS == TargetPlatform.iOS)

@@ -82,8 +82,8 @@ namespace MellaRa.Views
                     Content = browser;
 
                 }
-                // Subscribes on every construction and never unsubscribes, so each Welding
-                // instance still alive runs Refresh on "RefreshWelding".
+                // Only the newest Welding page runs Refresh on "RefreshWelding".
+                MessagingCenter.Unsubscribe<App>(Application.Current, "RefreshWelding");
                 MessagingCenter.Subscribe<App>(
                 Application.Current, "RefreshWelding", (sender) =>
                 {
@@ -244,7 +244,7 @@ namespace MellaRa.Views
                 baseUri = new Uri(App.Parameters.ServerAddress + "/Welding/MobileWelding");
                 // Example: search "abc" on server S gives S + "/Welding/?s=abc", because the
                 // relative "?s=" reference replaces the last path segment.
-                myUri = new Uri(baseUri, "?s=" + textsearch);
+                myUri = new Uri(baseUri, "?s=" + Uri.EscapeDataString(textsearch));
                 App.Parameters.WeldingSearchUrl = myUri.ToString();
 
                 await App.NavigateMasterDetail(new WeldMonitoringLocDetail());
@@ -284,7 +284,7 @@ namespace MellaRa.Views
             {
                 string textsearch = txtSearch.Text;
                 baseUri = new Uri(App.Parameters.ServerAddress + "/Welding/MobileWelding");
-                myUri = new Uri(baseUri, "?s=" + textsearch);
+                myUri = new Uri(baseUri, "?s=" + Uri.EscapeDataString(textsearch));
                 App.Parameters.WeldingSearchUrl = myUri.ToString();
 
                 await App.NavigateMasterDetail(new WeldMonitoringLocDetail());

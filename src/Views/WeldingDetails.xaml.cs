@@ -59,8 +59,9 @@ namespace MellaRa.Views
                     Content = browser;
                 }
 
-                // Other parts of the app can send "RefreshWeldingDetails" to reload this page
-                // through Refresh.
+                // Other parts of the app can send "RefreshWeldingDetails" to reload the newest
+                // page through Refresh.
+                MessagingCenter.Unsubscribe<App>(Application.Current as App, "RefreshWeldingDetails");
                 MessagingCenter.Subscribe<App>(Application.Current as App, "RefreshWeldingDetails", (sender) => {
                     Refresh();
                 }, null);
@@ -109,7 +110,6 @@ namespace MellaRa.Views
                     browser.Navigated += OnNavigated;
                     Content = browser;
                 }
-                WeldingDetails main = new WeldingDetails();
             }
         }
 

@@ -173,10 +173,10 @@ public static class PortalServer
         return app;
     }
 
-    // Base64 of UTF-8; a raw '+' reaches us as a space.
+    // Base64 of UTF-8, escaped in the query: a raw '+' reaches us as a space and spoils it.
     static string Decode(string s)
     {
         var buf = new byte[s.Length];
-        return s != "" && Convert.TryFromBase64String(s.Replace(' ', '+'), buf, out var n) ? Encoding.UTF8.GetString(buf, 0, n) : null;
+        return s != "" && Convert.TryFromBase64String(s, buf, out var n) ? Encoding.UTF8.GetString(buf, 0, n) : null;
     }
 }
