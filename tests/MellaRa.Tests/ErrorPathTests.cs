@@ -59,5 +59,28 @@ namespace MellaRa.Tests
             Assert.Contains("txtoldpass [entry] (Eski şifre)", screen);
             Assert.Contains("txtPassConf [entry] (Yeni şifre (tekrar))", screen);
         }
+
+        [Fact]
+        public void PortalGone_EachCallShowsTheServerMessage_AndTheAppGoesOn()
+        {
+            Start();
+            SignIn("ali", "Ali.2024");
+            Do("menu", "tap btnSetting");
+            System.Threading.Tasks.Task.Run(() => Portal.StopAsync()).GetAwaiter().GetResult();
+            void Gone(string screen) => Assert.Contains("alertMsg: \"" + MellaRa.App_GlobalResources.ln.msg_err_server + "\"", screen);
+            Gone(Do("select ListLang 1"));
+            Gone(Do("tap btnOk", "menu", "tap btnSetting"));
+            Assert.DoesNotContain("[running]", Do("tap btnOk"));
+            Gone(Do("menu", "tap btnUserInfo", "tap btnFont1"));
+            Assert.DoesNotContain("[running]", Do("tap btnOk"));
+            Gone(Do("tap btnFont2", "type txtoldpass Ali.2024", "type txtPass a", "type txtPassConf a", "tap btnSavePass"));
+            Assert.Contains("txtoldpass [entry] (Old password)", Do("tap btnOk"));
+            Gone(Do("menu", "tap btnOperation", "tap btnLocWeldDetail"));
+            Assert.DoesNotContain("[running]", Do("tap btnOk"));
+            Gone(Do("outside", "menu", "tap btnWelding", "tap btnLoc"));
+            Assert.DoesNotContain("[running]", Do("tap btnOk"));
+            Gone(Do("outside", "menu", "tap btnLogout"));
+            Assert.StartsWith("== Master", Do("tap btnOk"));
+        }
     }
 }

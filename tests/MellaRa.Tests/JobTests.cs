@@ -70,6 +70,9 @@ namespace MellaRa.Tests
             Assert.Contains("== UserInfo", Do("menu", "tap btnUserInfo"));
             Assert.Contains("== Settings", Do("menu", "tap btnSetting"));
             Assert.Contains("English", Do("menu", "tap btnSetting"));
+            Do("menu", "tap btnSetting", "menu", "tap btnOperation", "menu", "tap btnOperation", "menu", "tap btnUserInfo", "menu", "tap btnUserInfo", "menu", "tap btnUserInfo");
+            foreach (var message in new[] { "RefreshWelding", "RefreshWeldingDetails", "RefreshUserInfo", "RefreshSettings" })
+                Assert.Equal(1, Subscribers(message));
         }
 
         [Fact]
@@ -86,6 +89,7 @@ namespace MellaRa.Tests
             Assert.Contains("== Welding", screen);
             Assert.Contains("[web] " + Address + "/Welding/MobileWelding", screen);
             Assert.Contains("imgBtnSearch", screen);
+            Assert.Equal(1, Subscribers("RefreshWelding"));
         }
 
         [Fact]
@@ -150,20 +154,21 @@ namespace MellaRa.Tests
         public void UserInfoPassword_ChangeReturnsToLogin_AndTheNewPasswordSignsIn()
         {
             Start();
-            SignIn("ali", "Ali.2024");
-            var screen = Do("menu", "tap btnUserInfo", "tap btnFont2", "type txtoldpass Ali.2024", "type txtPass Yeni.Sifre1", "type txtPassConf Yeni.Sifre1", "tap btnSavePass");
+            SignIn("zeynep", "Mella~2025");
+            var screen = Do("tap btnOk", "menu", "tap btnUserInfo", "tap btnFont2", "type txtoldpass Mella~2025", "type txtPass Yeni.Sifre1", "type txtPassConf Yeni.Sifre1", "tap btnSavePass");
             Assert.Contains("== AlertPage over Login", screen);
             Assert.Contains("güncellendi", screen);
             Do("tap btnOk");
-            Assert.Contains("Kaynak İzleme — Demir Otomotiv", SignIn("ali", "Yeni.Sifre1"));
+            SignIn("zeynep", "Yeni.Sifre1");
+            Assert.Contains("Kaynak İzleme — Demir Otomotiv", Do("tap btnOk"));
         }
 
         [Fact]
         public void Language_English_TurnsTheAppAndThePortalEnglish()
         {
             Start();
-            SignIn("ali", "Ali.2024");
-            var screen = Do("menu", "tap btnSetting");
+            SignIn("zeynep", "Mella~2025");
+            var screen = Do("tap btnOk", "menu", "tap btnSetting");
             Assert.Contains("0  Türkçe", screen);
             Assert.Contains("1  English", screen);
             screen = Do("select ListLang 1");

@@ -61,6 +61,15 @@ namespace MellaRa.Tests
             return Do("type txtUser " + user, "type txtPass " + password, "tap btnOk");
         }
 
+        /// <summary>
+        /// How many subscriptions the message has in Forms' MessagingCenter.
+        /// </summary>
+        protected static int Subscribers(string message)
+        {
+            var all = (System.Collections.IDictionary)typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MessagingCenter.Instance);
+            return all.Keys.Cast<Tuple<string, Type, Type>>().Where(k => k.Item1 == message).Sum(k => ((System.Collections.IList)all[k]).Count);
+        }
+
         public void Dispose()
         {
             Portal.StopAsync().GetAwaiter().GetResult();
