@@ -180,14 +180,14 @@ namespace MellaRa.Views
             }
             else
             {
-                Page item1 = App.MasterDetail.Detail.Navigation.NavigationStack[count - 2];
+                Page previousPage = App.MasterDetail.Detail.Navigation.NavigationStack[count - 2];
 
                 var pageToRemove = new List<Page>();
 
                 for (int i = 0; i < count - 2; i++)
                 {
-                    Page item2 = App.MasterDetail.Detail.Navigation.NavigationStack[i];
-                    pageToRemove.Add(item2);
+                    Page olderPage = App.MasterDetail.Detail.Navigation.NavigationStack[i];
+                    pageToRemove.Add(olderPage);
                 }
 
                 foreach (var page in pageToRemove)
@@ -195,7 +195,7 @@ namespace MellaRa.Views
                     App.MasterDetail.Detail.Navigation.RemovePage(page);
                 }
 
-                App.Parameters.CurrentPage = item1.GetType();
+                App.Parameters.CurrentPage = previousPage.GetType();
 
                 return base.OnBackButtonPressed();
             }

@@ -242,8 +242,8 @@ namespace MellaRa.Views
             {
                 string textsearch = txtSearch.Text;
                 baseUri = new Uri(App.Parameters.ServerAddress + "/Welding/MobileWelding");
-                // Example: search "abc" on server S gives S + "/Welding/?s=abc", because the
-                // relative "?s=" reference replaces the last path segment.
+                // Example: search "abc" on server S gives S + "/Welding/MobileWelding?s=abc",
+                // because the relative "?s=" reference replaces only the query.
                 myUri = new Uri(baseUri, "?s=" + Uri.EscapeDataString(textsearch));
                 App.Parameters.WeldingSearchUrl = myUri.ToString();
 

@@ -183,18 +183,18 @@ namespace MellaRa.Views
             Page lastPage = App.MasterDetail.Detail.Navigation.NavigationStack[i - 2];
 
 
-            List<Page> renma = new List<Page>();
+            List<Page> pagesToRemove = new List<Page>();
 
             // Every page below the one being returned to is removed, so afterwards the stack holds
             // only that page and this one, and the base back handling pops straight to it.
             for (int z = 0; z < i - 2; z++)
             {
                 Page p = App.MasterDetail.Detail.Navigation.NavigationStack[z];
-                renma.Add(p);
+                pagesToRemove.Add(p);
             }
 
 
-            foreach (var page in renma)
+            foreach (var page in pagesToRemove)
             {
                 App.MasterDetail.Detail.Navigation.RemovePage(page);
             }
