@@ -25,8 +25,8 @@ namespace MellaRa.Views
         {
             InitializeComponent();
             BindingContext = this;
-            MessagingCenter.Unsubscribe<App>((App)Application.Current, "RefreshSettings");
-            MessagingCenter.Subscribe<App>((App)Application.Current, "RefreshSettings", (sender) =>
+            MessagingCenter.Unsubscribe<App>(Application.Current, "RefreshSettings");
+            MessagingCenter.Subscribe<App>(Application.Current, "RefreshSettings", (sender) =>
             {
                 Refresh();
             });

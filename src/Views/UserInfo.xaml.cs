@@ -26,8 +26,8 @@ namespace MellaRa.Views {
             InitializeComponent();
             listCompany.ItemTemplate = CreateCompanyTemplate();
             BindingContext = this;
-            MessagingCenter.Unsubscribe<App>((App)Application.Current, "RefreshUserInfo");
-            MessagingCenter.Subscribe<App>((App)Application.Current, "RefreshUserInfo", (sender) => {
+            MessagingCenter.Unsubscribe<App>(Application.Current, "RefreshUserInfo");
+            MessagingCenter.Subscribe<App>(Application.Current, "RefreshUserInfo", (sender) => {
                 Refresh();
                
             });

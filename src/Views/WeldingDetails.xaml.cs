@@ -61,10 +61,10 @@ namespace MellaRa.Views
 
                 // Other parts of the app can send "RefreshWeldingDetails" to reload the newest
                 // page through Refresh.
-                MessagingCenter.Unsubscribe<App>(Application.Current as App, "RefreshWeldingDetails");
-                MessagingCenter.Subscribe<App>(Application.Current as App, "RefreshWeldingDetails", (sender) => {
+                MessagingCenter.Unsubscribe<App>(Application.Current, "RefreshWeldingDetails");
+                MessagingCenter.Subscribe<App>(Application.Current, "RefreshWeldingDetails", (sender) => {
                     Refresh();
-                }, null);
+                });
 
             }
             catch (Exception)
